@@ -82,9 +82,11 @@ namespace GatewayServer
             return Echo(ProviderName, Data);
         }
 
+        /// <summary>A string: the contract gives this operation no known type for an array.</summary>
         public object AS_GetProviderNames()
         {
-            return Echo();
+            CheckLogin();
+            return user;
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
