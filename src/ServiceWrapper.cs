@@ -7,7 +7,7 @@ namespace KactusDiscovery
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public T Channel { get; private set; }
+        public T Channel { get; }
 
         public ServiceWrapper(string valueA, string valueB)
         {

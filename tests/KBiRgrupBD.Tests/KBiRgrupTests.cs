@@ -208,7 +208,6 @@ namespace KBiRgrupBD.Tests
                 () => client.AsignaEmpresa(data),
                 () => client.EjecutarSQL(data, out _, out _) })
             {
-                data = new object[] { 1 };
                 Assert.Equal(NotLoggedIn, Assert.Throws<COMException>(call).Message);
             }
         }
@@ -218,16 +217,13 @@ namespace KBiRgrupBD.Tests
         {
             using var own = new StandIn();
             var client = Connect(own);
-            own.Stop();
-            own.Start();
+            own.Restart();
             object parameters = DBNull.Value, ownerData = null;
             Assert.Equal("ana", ((object[])client.AS_GetRecords("dsp", 1, out _, 0, "", ref parameters, ref ownerData))[0]);
-            own.Stop();
-            own.Start();
+            own.Restart();
             Assert.Equal(1, client.EjecutarSQL(new object[] { "SELECT 1" }, out var output, out _));
             Assert.Equal("ana", ((object[])output)[0]);
-            own.Stop();
-            own.Start();
+            own.Restart();
             var lost = Assert.Throws<COMException>(() => client.Generic(DBNull.Value, out _));
             Assert.Contains("El tiempo de inactividad ha sido superado", lost.Message);
         }

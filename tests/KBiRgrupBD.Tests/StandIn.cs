@@ -39,6 +39,12 @@ namespace KBiRgrupBD.Tests
             process.WaitForExit();
         }
 
+        public void Restart()
+        {
+            Stop();
+            Start();
+        }
+
         public void Dispose()
         {
             Stop();
