@@ -14,10 +14,16 @@ namespace KBiRgrupBD.Tests
             this.server = server;
         }
 
-        KBiRgrup Connect(StandIn to = null)
+        KBiRgrup Open(StandIn to = null)
         {
             var client = new KBiRgrup();
             client.Set_Appserver("localhost", (to ?? server).Port.ToString());
+            return client;
+        }
+
+        KBiRgrup Connect(StandIn to = null)
+        {
+            var client = Open(to);
             Assert.Equal(0, client.ProgramLogin(new object[] { "ana" }, out _, out _));
             return client;
         }
@@ -33,8 +39,7 @@ namespace KBiRgrupBD.Tests
         [Fact]
         public void ProgramLogin_ReturnsTheServersAnswer()
         {
-            using var client = new KBiRgrup();
-            client.Set_Appserver("localhost", server.Port.ToString());
+            using var client = Open();
             Assert.Equal(0, client.ProgramLogin(new object[] { "ana", "clave" }, out var output, out var error));
             Assert.Equal(new object[] { "ana", "clave" }, output);
             Assert.Equal("", error);
@@ -43,8 +48,7 @@ namespace KBiRgrupBD.Tests
         [Fact]
         public void ProgramLogin_RefusedOrUnreachable()
         {
-            using var client = new KBiRgrup();
-            client.Set_Appserver("localhost", server.Port.ToString());
+            using var client = Open();
             Assert.Equal(1, client.ProgramLogin(new object[] { "" }, out _, out var reason));
             Assert.Equal("No user was given", reason);
 
@@ -189,8 +193,7 @@ namespace KBiRgrupBD.Tests
         [Fact]
         public void ServerFaults_ComeOutAsCOMExceptionsWithTheReason()
         {
-            using var client = new KBiRgrup();
-            client.Set_Appserver("localhost", server.Port.ToString());
+            using var client = Open();
             object data = new object[] { 1 }, ownerData = null;
             foreach (Action call in new Action[] {
                 () => client.AS_ApplyUpdates("dsp", data, 0, out _, ref ownerData),
