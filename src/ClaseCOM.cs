@@ -125,16 +125,9 @@ namespace KBiRgrupBD
 
                 return response;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                var response = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (response == null)
-                {
-                    return DBNull.Value;
-                }
-
-                return response;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -570,17 +563,9 @@ namespace KBiRgrupBD
 
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                object[] tmp_in = (object[])pDataIN;
-                object[] tmp_out;
-
-                int result = com.EjecutarSQL(tmp_in, out tmp_out, out pStError);
-
-                pDataOUT = tmp_out;
-
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace KBiRgrupBD.Tests
@@ -26,6 +28,13 @@ namespace KBiRgrupBD.Tests
             var client = Open(to);
             Assert.Equal(0, client.ProgramLogin(new object[] { "ana" }, out _, out _));
             return client;
+        }
+
+        /// <summary>Makes the client's channel give up at once, so that its next call times out.</summary>
+        static void TimeOutNextCall(KBiRgrup client)
+        {
+            var channel = (IContextChannel)typeof(KBiRgrup).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            channel.OperationTimeout = TimeSpan.FromTicks(1);
         }
 
         [Fact]
@@ -92,6 +101,12 @@ namespace KBiRgrupBD.Tests
             Assert.Equal("od", ownerData);
             Assert.Equal(DBNull.Value, client.AS_ApplyUpdates("dsp", null, -1, out errors, ref ownerData));
             Assert.Equal(0, errors);
+
+            // Updates that the server may have applied are not sent again after a timeout.
+            using var own = new StandIn();
+            using var late = Connect(own);
+            TimeOutNextCall(late);
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => late.AS_ApplyUpdates("dsp", new object[] { 1 }, -1, out _, ref ownerData)).Message);
         }
 
         [Fact]
@@ -188,6 +203,12 @@ namespace KBiRgrupBD.Tests
             Assert.Equal(1, client.EjecutarSQL(new object[] { "SELECT 1" }, out var output, out var error));
             Assert.Equal(new object[] { "ana", "SELECT 1" }, output);
             Assert.Equal("", error);
+
+            // A statement that the server may have run is not run again after a timeout.
+            using var own = new StandIn();
+            using var late = Connect(own);
+            TimeOutNextCall(late);
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => late.EjecutarSQL(new object[] { "UPDATE T SET N = N + 1" }, out _, out _)).Message);
         }
 
         [Fact]
