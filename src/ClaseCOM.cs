@@ -10,7 +10,7 @@ namespace KBiRgrupBD
     public interface IKBiRgrup
     {
 
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -34,8 +34,8 @@ namespace KBiRgrupBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public KBiRgrup()
         {
@@ -50,7 +50,7 @@ namespace KBiRgrupBD
         {
             // The endpoint values are stored by Set_Appserver, so reconnecting reuses the endpoint
             // the client chose last.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // A login result of 1 is treated as failure here. ProgramLogin returns 0 when it
             // swallows a communication or timeout error, so that case does not throw at this
@@ -61,13 +61,13 @@ namespace KBiRgrupBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // A new channel replaces the old one without closing it. Each call to this method
             // starts a new server session.
-            com = new ServiceWrapper<IGatewayService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IGatewayService>(host, port).Channel;
         }
 
         /// <summary>
