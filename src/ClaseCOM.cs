@@ -94,11 +94,9 @@ namespace KBiRgrupBD
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object result;
-
             try
             {
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 // A null result is returned as DBNull so the COM caller receives an empty variant.
                 if (result == null)
@@ -335,9 +333,8 @@ namespace KBiRgrupBD
                 // reconnect. It is stored even if this login fails.
                 g_data_in = p_data_in;
 
-                object[] tmp_in = (object[])p_data_in;
                 object[] tmp_out;
-                int result = com.ProgramLogin(tmp_in, out tmp_out, out p_txtError);
+                int result = com.ProgramLogin((object[])p_data_in, out tmp_out, out p_txtError);
                 p_data_out = tmp_out;
                 return result;
 
@@ -457,11 +454,9 @@ namespace KBiRgrupBD
         {
             try
             {
-                object[] tmp_pArrPrograma = (object[])pArrPrograma;
-
                 object[] tmp_out;
 
-                com.BuscarPathProgramaArreglo(tmp_pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out tmp_out);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out tmp_out);
                 pDataOUT = tmp_out;
 
             }
@@ -486,11 +481,7 @@ namespace KBiRgrupBD
         {
             try
             {
-                object[] tmp_in = (object[])pDataIN;
-
-                int result = com.GenerarRMT(tmp_in);
-
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -513,9 +504,7 @@ namespace KBiRgrupBD
         {
             try
             {
-                object[] tmp_in = (object[])pDataIN;
-
-                com.AsignaEmpresa(tmp_in);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -538,10 +527,9 @@ namespace KBiRgrupBD
         {
             try
             {
-                object[] tmp_in = (object[])pDataIN;
                 object[] tmp_out;
 
-                int result = com.EjecutarSQL(tmp_in, out tmp_out, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out tmp_out, out pStError);
 
                 pDataOUT = tmp_out;
 
@@ -554,10 +542,9 @@ namespace KBiRgrupBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] tmp_in = (object[])pDataIN;
                 object[] tmp_out;
 
-                int result = com.EjecutarSQL(tmp_in, out tmp_out, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out tmp_out, out pStError);
 
                 pDataOUT = tmp_out;
 
