@@ -145,7 +145,7 @@ namespace KBiRgrupBD
             object[] tmp;
             // The service takes an object[]. An array is passed through as it is, and any other
             // value is wrapped in a one-element array.
-            if (Params is object[] && (!(Params is DBNull)))
+            if (Params is object[])
             {
                 tmp = (object[])Params;
             }
